@@ -1,0 +1,15 @@
+using System;
+using System.Windows.Forms;
+
+namespace VSCToolset {
+  static class Program {
+    /*
+     * Opens the view of one shadow copy. args[0] is its number (3 for vsc3) and args[1]
+     * its caption, e.g. "VSC3: 12/13/2026 10:00 AM".
+     */
+    [STAThread]
+    static void Main(string[] args) {
+      Application.Run(new FileSystemView(args[0], args[1]));
+    }
+  }
+}
