@@ -161,12 +161,13 @@ namespace VSCToolset {
          * window and allows the user to view and choose specific directories. This method
          * iterates through the given VSC and adds folders and files to our first node.
          */
-        DirectoryInfo di = new DirectoryInfo("c:\\~LinkedVSC\\vsc" + vsc + "\\");
+        DirectoryInfo di = new DirectoryInfo(GlobalVariables.LinkedVSCLocation + "\\vsc" + vsc + "\\");
         // If the linked shadow copy folder is missing, the tree and list stay empty. Nothing is
         // reported to the user.
         if (di.Exists == true){
                 // This root node is named "\", which makes every FullPath begin with a backslash.
                 treeView1.Nodes.Add("\\");
+                treeView1.SelectedNode = treeView1.Nodes[0];
                 foreach (DirectoryInfo sd in di.GetDirectories())
                 {
                     treeView1.Nodes[0].Nodes.Add(sd.Name);
@@ -182,7 +183,7 @@ namespace VSCToolset {
      * the files and folders to be displayed nicely.
      */
     private void PopulateFirstListView(){
-        DirectoryInfo di = new DirectoryInfo("c:\\~LinkedVSC\\vsc" + vsc + "\\");
+        DirectoryInfo di = new DirectoryInfo(GlobalVariables.LinkedVSCLocation + "\\vsc" + vsc + "\\");
         TreeNode rootNode = treeView1.Nodes[0];
         try
         {
@@ -287,7 +288,7 @@ namespace VSCToolset {
                     // The tree's FullPath starts with the root node "\", so a child such as
                     // "Users" yields "\\Users". The Replace collapses the doubled backslash to
                     // give "...vsc3\Users\name".
-                    string itemPath = "C:\\~LinkedVSC\\vsc" + vsc + this.path + "\\" + i.Text;
+                    string itemPath = GlobalVariables.LinkedVSCLocation + "\\vsc" + vsc + this.path + "\\" + i.Text;
                     itemPath = itemPath.Replace("\\\\", "\\");
                     this.selectedFiles.Add(itemPath);
                 }
@@ -378,7 +379,7 @@ namespace VSCToolset {
                 // currently shown), the target folder, the bare file name, and the log file. This
                 // differs from the folder script, so keep each argument list matched to its
                 // script.
-                directoryPath = "\"C:\\~LinkedVSC\\vsc" + vsc + path + "\" \"" + savePath + "\" \"" + filename + "\" \"" + GlobalVariables.SaveLocation + "\\VSCToolset_Output\\RobocopyLogs\\" + DateTime.Today.Month.ToString().Trim() + "-" + DateTime.Today.Day.ToString().Trim() + "-" + DateTime.Today.Year.ToString().Trim() + "\\VSC" + vsc + "\\robocopyLog.txt\"";
+                directoryPath = "\"" + GlobalVariables.LinkedVSCLocation + "\\vsc" + vsc + path + "\" \"" + savePath + "\" \"" + filename + "\" \"" + GlobalVariables.SaveLocation + "\\VSCToolset_Output\\RobocopyLogs\\" + DateTime.Today.Month.ToString().Trim() + "-" + DateTime.Today.Day.ToString().Trim() + "-" + DateTime.Today.Year.ToString().Trim() + "\\VSC" + vsc + "\\robocopyLog.txt\"";
                 batFile = "CopyFile.cmd";
                 numFilesToCopy = 1;
             }
@@ -462,7 +463,7 @@ namespace VSCToolset {
         path = "";
             path = newSelected.FullPath;
             TreeNode subDirNode;
-            DirectoryInfo dir= new DirectoryInfo("c:\\~LinkedVSC\\vsc" + vsc + "\\" + path);
+            DirectoryInfo dir= new DirectoryInfo(GlobalVariables.LinkedVSCLocation + "\\vsc" + vsc + "\\" + path);
 
             // Reparse points are not opened, except for the root node, which is always listed.
             if (!(dir.Attributes.ToString().Contains("ReparsePoint")) || newSelected == treeView1.Nodes[0]){
@@ -548,7 +549,7 @@ namespace VSCToolset {
             path = path + "\\" + newSelected.Text;
             listView1.Items.Clear();
             TreeNode subDirNode;
-            DirectoryInfo dir = new DirectoryInfo("c:\\~LinkedVSC\\vsc" + vsc + "\\" + path);
+            DirectoryInfo dir = new DirectoryInfo(GlobalVariables.LinkedVSCLocation + "\\vsc" + vsc + "\\" + path);
             if (!(dir.Attributes.ToString().Contains("ReparsePoint"))){
             try {
                 

@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -6,9 +9,57 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace VSCToolset.Tests {
-  public class FileSystemViewTests {
+  public class FileSystemViewTests : IDisposable {
+    // A linked shadow copy vsc7: Users\alice\a.txt, Windows, link -> Users, a.txt (9 bytes), b.txt (10 bytes).
+    readonly string linked = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    readonly string root;
+
+    public FileSystemViewTests() {
+      root = Path.Combine(linked, "vsc7");
+      Directory.CreateDirectory(Path.Combine(root, "Users", "alice"));
+      Directory.CreateDirectory(Path.Combine(root, "Windows"));
+      File.WriteAllText(Path.Combine(root, "Users", "alice", "a.txt"), "x");
+      File.WriteAllText(Path.Combine(root, "a.txt"), "123456789");
+      File.WriteAllText(Path.Combine(root, "b.txt"), "1234567890");
+      File.SetLastWriteTime(Path.Combine(root, "a.txt"), new DateTime(2019, 10, 1));
+      File.SetLastWriteTime(Path.Combine(root, "b.txt"), new DateTime(2020, 1, 2));
+      System.Diagnostics.Process.Start("ln", "-s Users " + Path.Combine(root, "link")).WaitForExit();
+      GlobalVariables.LinkedVSCLocation = linked;
+    }
+
+    public void Dispose() {
+      File.Delete(Path.Combine(root, "link"));
+      Directory.Delete(linked, true);
+    }
+
+    // Opens vsc7 as the window does; under Mono a list view selects and sorts only once it has a handle.
+    static FileSystemView Open() {
+      FileSystemView view = new FileSystemView("7", "VSC7: X");
+      IntPtr handle = Field<ListView>(view, "listView1").Handle;
+      return view;
+    }
+
     static T Field<T>(FileSystemView view, string name) {
       return (T)typeof(FileSystemView).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+    }
+
+    // Raises a control's event the way a user's action does, through its protected On... method.
+    static void Raise(Control control, string method, EventArgs args) {
+      control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { args });
+    }
+
+    static string[] Names(ListView list) {
+      return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+    }
+
+    static void ClickNode(TreeView tree, TreeNode node) {
+      Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 1, 0, 0));
+    }
+
+    static void DoubleClick(ListView list, string name) {
+      list.SelectedItems.Clear();
+      list.Items.Cast<ListViewItem>().First(i => i.Text == name).Selected = true;
+      Raise(list, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
     }
 
     [Fact]
@@ -19,6 +70,80 @@ namespace VSCToolset.Tests {
         Assert.Empty(Field<TreeView>(view, "treeView1").Nodes);
         Assert.Empty(Field<ListView>(view, "listView1").Items);
         Assert.False(view.Visible);
+      }
+    }
+
+    [Fact]
+    public void OpeningListsTheLinkedFolder() {
+      using (FileSystemView view = Open()) {
+        TreeNode rootNode = Field<TreeView>(view, "treeView1").Nodes.Cast<TreeNode>().Single();
+        Assert.Equal("\\", rootNode.Text);
+        Assert.Equal(new[] { "Users", "Windows", "link" }, rootNode.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(n => n, StringComparer.Ordinal));
+        ListView list = Field<ListView>(view, "listView1");
+        Assert.Equal(new[] { "Users", "Windows", "a.txt", "b.txt", "link" }, Names(list).OrderBy(n => n, StringComparer.Ordinal));
+        ListViewItem folder = list.Items.Cast<ListViewItem>().First(i => i.Text == "Users");
+        Assert.Equal(new[] { "Directory", "" }, new[] { folder.SubItems[1].Text, folder.SubItems[2].Text });
+        ListViewItem file = list.Items.Cast<ListViewItem>().First(i => i.Text == "b.txt");
+        FileInfo info = new FileInfo(Path.Combine(root, "b.txt"));
+        Assert.Equal(new[] { "File", "10", info.CreationTime.ToString(), info.LastWriteTime.ToString(), info.LastAccessTime.ToString() },
+                     new[] { file.SubItems[1].Text, file.SubItems[2].Text, file.SubItems[3].Text, file.SubItems[4].Text, file.SubItems[5].Text });
+      }
+    }
+
+    [Fact]
+    public void TreeClickListsFolderAddsChildrenOnceAndSkipsLinks() {
+      using (FileSystemView view = Open()) {
+        TreeView tree = Field<TreeView>(view, "treeView1");
+        ListView list = Field<ListView>(view, "listView1");
+        TreeNode users = tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "Users");
+        ClickNode(tree, users);
+        ClickNode(tree, users);
+        Assert.Equal(new[] { "alice" }, Names(list));
+        Assert.Equal(new[] { "alice" }, users.Nodes.Cast<TreeNode>().Select(n => n.Text));
+        ClickNode(tree, tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "link"));
+        Assert.Empty(list.Items);
+      }
+    }
+
+    [Fact]
+    public void DoubleClickOpensFoldersButNotFiles() {
+      using (FileSystemView view = Open()) {
+        ListView list = Field<ListView>(view, "listView1");
+        DoubleClick(list, "Users");
+        Assert.Equal(new[] { "alice" }, Names(list));
+        DoubleClick(list, "alice");
+        Assert.Equal(new[] { "a.txt" }, Names(list));
+        Assert.EndsWith("\\Users\\alice", view.path);
+        DoubleClick(list, "a.txt");
+        Assert.Equal(new[] { "a.txt" }, Names(list));
+        Assert.EndsWith("\\Users\\alice", view.path);
+      }
+    }
+
+    [Fact]
+    public void ColumnClickSortsTimesByTimeBothWaysAndSizeAsText() {
+      using (FileSystemView view = Open()) {
+        ListView list = Field<ListView>(view, "listView1");
+        Func<string[]> files = () => Names(list).Where(n => n.EndsWith(".txt")).ToArray();
+        Raise(list, "OnColumnClick", new ColumnClickEventArgs(4));
+        Assert.Equal(new[] { "a.txt", "b.txt" }, files());
+        Raise(list, "OnColumnClick", new ColumnClickEventArgs(4));
+        Assert.Equal(new[] { "b.txt", "a.txt" }, files());
+        Raise(list, "OnColumnClick", new ColumnClickEventArgs(2));
+        Assert.Equal(new[] { "b.txt", "a.txt" }, files());
+      }
+    }
+
+    [Fact]
+    public void ViewMenuSetsTheListViewMode() {
+      using (FileSystemView view = Open()) {
+        ListView list = Field<ListView>(view, "listView1");
+        ToolStripMenuItem viewMenu = (ToolStripMenuItem)list.ContextMenuStrip.Items[1];
+        View[] modes = { View.Details, View.List, View.SmallIcon, View.LargeIcon, View.Tile };
+        for (int i = modes.Length - 1; i >= 0; i--) {
+          viewMenu.DropDownItems[i].PerformClick();
+          Assert.Equal(modes[i], list.View);
+        }
       }
     }
   }
