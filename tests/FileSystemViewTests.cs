@@ -13,6 +13,7 @@ namespace VSCToolset.Tests {
     // A linked shadow copy vsc7: Users\alice\a.txt, Windows, link -> Users, a.txt (9 bytes), b.txt (10 bytes).
     readonly string linked = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     readonly string root;
+    readonly string startDirectory = Environment.CurrentDirectory;
 
     public FileSystemViewTests() {
       root = Path.Combine(linked, "vsc7");
@@ -28,6 +29,7 @@ namespace VSCToolset.Tests {
     }
 
     public void Dispose() {
+      Environment.CurrentDirectory = startDirectory;
       File.Delete(Path.Combine(root, "link"));
       Directory.Delete(linked, true);
     }
@@ -144,6 +146,54 @@ namespace VSCToolset.Tests {
           viewMenu.DropDownItems[i].PerformClick();
           Assert.Equal(modes[i], list.View);
         }
+      }
+    }
+
+    // Fills the selection as Copy on the menu does, after the modal folder browser, and runs the worker's code.
+    static void Copy(FileSystemView view, string savePath, params string[] names) {
+      typeof(FileSystemView).GetField("savePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, savePath);
+      foreach (string name in names)
+        Field<System.Collections.Generic.List<string>>(view, "selectedFiles").Add(GlobalVariables.LinkedVSCLocation + "\\vsc7\\" + name);
+      typeof(FileSystemView).GetMethod("Copy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { null, new System.ComponentModel.DoWorkEventArgs(null) });
+    }
+
+    string UseStubs() {
+      Environment.CurrentDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs");
+      GlobalVariables.SaveLocation = linked;
+      return Path.Combine(linked, "target");
+    }
+
+    [Fact]
+    public void CopyCopiesFoldersAndFilesAndLogs() {
+      string target = UseStubs();
+      using (FileSystemView view = Open()) {
+        Copy(view, target, "Users", "b.txt");
+        Assert.Equal("x", File.ReadAllText(Path.Combine(target, "Users", "alice", "a.txt")));
+        Assert.Equal("1234567890", File.ReadAllText(Path.Combine(target, "b.txt")));
+        DateTime today = DateTime.Today;
+        Assert.Equal(2, File.ReadAllLines(Path.Combine(linked, "VSCToolset_Output", "RobocopyLogs", today.Month + "-" + today.Day + "-" + today.Year, "VSC7", "robocopyLog.txt")).Length);
+        Assert.True(Field<ProgressBar>(view, "progressBar").Value > 0);
+      }
+    }
+
+    [Fact]
+    public void CancelDuringCopyStopsBeforeTheNextItem() {
+      string target = UseStubs();
+      using (FileSystemView view = Open()) {
+        Field<System.ComponentModel.BackgroundWorker>(view, "bw").ProgressChanged += (sender, e) => Raise(Field<Button>(view, "cancelButton"), "OnClick", EventArgs.Empty);
+        Copy(view, target, "a.txt", "b.txt");
+        Assert.True(File.Exists(Path.Combine(target, "a.txt")));
+        Assert.False(File.Exists(Path.Combine(target, "b.txt")));
+        Assert.True(view.cancel);
+      }
+    }
+
+    [Fact]
+    public void GetNumFilesToCopyCountsNestedFilesAndSelectedFiles() {
+      using (FileSystemView view = Open()) {
+        object count = typeof(FileSystemView).GetMethod("GetNumFilesToCopy", BindingFlags.Instance | BindingFlags.NonPublic)
+          .Invoke(view, new object[] { new System.Collections.Generic.List<string> { Path.Combine(root, "Users"), Path.Combine(root, "a.txt") } });
+        Assert.Equal(2L, count);
       }
     }
   }
