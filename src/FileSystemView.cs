@@ -111,8 +111,8 @@ namespace VSCToolset {
         }
         /// <summary>
         /// Both cells are first parsed as dates, so the three time columns sort by time. If either
-        /// cell fails to parse, the comparer falls back to a plain text comparison, so the Size
-        /// column is ordered as text. Descending order simply negates the result.
+        /// cell fails to parse, two whole numbers, as in the Size column, are compared as numbers
+        /// and anything else as plain text. Descending order simply negates the result.
         /// </summary>
         public int Compare(object x, object y) {
             int returnVal = -1;
@@ -121,8 +121,12 @@ namespace VSCToolset {
                 System.DateTime secondDate = System.DateTime.Parse(((ListViewItem)y).SubItems[col].Text);
                 returnVal = System.DateTime.Compare(firstDate, secondDate);
             } catch {
-                returnVal = String.Compare(((ListViewItem)x).SubItems[col].Text,
-                                        ((ListViewItem)y).SubItems[col].Text);
+                long firstSize, secondSize;
+                if (long.TryParse(((ListViewItem)x).SubItems[col].Text, out firstSize) && long.TryParse(((ListViewItem)y).SubItems[col].Text, out secondSize))
+                    returnVal = firstSize.CompareTo(secondSize);
+                else
+                    returnVal = String.Compare(((ListViewItem)x).SubItems[col].Text,
+                                            ((ListViewItem)y).SubItems[col].Text);
             }
             if (order == SortOrder.Descending)
                 returnVal *= -1;

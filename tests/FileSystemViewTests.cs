@@ -123,7 +123,7 @@ namespace VSCToolset.Tests {
     }
 
     [Fact]
-    public void ColumnClickSortsTimesByTimeBothWaysAndSizeAsText() {
+    public void ColumnClickSortsTimesByTimeBothWaysAndSizeAsNumber() {
       using (FileSystemView view = Open()) {
         ListView list = Field<ListView>(view, "listView1");
         Func<string[]> files = () => Names(list).Where(n => n.EndsWith(".txt")).ToArray();
@@ -132,7 +132,7 @@ namespace VSCToolset.Tests {
         Raise(list, "OnColumnClick", new ColumnClickEventArgs(4));
         Assert.Equal(new[] { "b.txt", "a.txt" }, files());
         Raise(list, "OnColumnClick", new ColumnClickEventArgs(2));
-        Assert.Equal(new[] { "b.txt", "a.txt" }, files());
+        Assert.Equal(new[] { "a.txt", "b.txt" }, files());
       }
     }
 
