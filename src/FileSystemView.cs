@@ -313,9 +313,12 @@ namespace VSCToolset {
     private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
       groupBox1.Visible = false;
       listView1.Enabled = true;
-        // The cancel flag decides whether the message reports a cancelled or a completed copy.
-        // Both messages point at the same per-day, per-shadow-copy log.
-        if (cancel == true) {
+        // An error thrown by Copy is reported as a failed copy. Otherwise the cancel flag decides
+        // whether the message reports a cancelled or a completed copy. Both point at the same
+        // per-day, per-shadow-copy log.
+        if (e.Error != null) {
+            MessageBox.Show("Copy Failed!  " + e.Error.Message, "VSC Toolset", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        } else if (cancel == true) {
             MessageBox.Show("Copy Canceled!  See robocopy log for details on copy process." + System.Environment.NewLine + "Path to log: " + GlobalVariables.SaveLocation + "\\VSCToolset_Output\\RobocopyLogs\\" +DateTime.Today.Month.ToString().Trim()+"-"+DateTime.Today.Day.ToString().Trim()+"-"+DateTime.Today.Year.ToString().Trim()+"\\VSC" + vsc +"\\robocopyLog.txt", "VSC Toolset", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         } else {
             MessageBox.Show("Copy Complete!  See robocopy log for details on copy process." + System.Environment.NewLine + "Path to log: " + GlobalVariables.SaveLocation + "\\VSCToolset_Output\\RobocopyLogs\\" +DateTime.Today.Month.ToString().Trim()+"-"+DateTime.Today.Day.ToString().Trim()+"-"+DateTime.Today.Year.ToString().Trim()+"\\VSC" + vsc +"\\robocopyLog.txt", "VSC Toolset", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -331,7 +334,7 @@ namespace VSCToolset {
    
     private void Copy(object sender, DoWorkEventArgs e) {
         cancel = false;
-        label1.Text = "Copying Files, Please Wait...";
+        label1.Invoke((MethodInvoker)delegate { label1.Text = "Copying Files, Please Wait..."; });
         long curCount = 0; //This hold the current value that will be checked against the total to update our progress bar.
         long reportProgress = 0; //This determines the percent complete the progress bar is at.
         string current = System.Environment.CurrentDirectory;

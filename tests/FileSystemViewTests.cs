@@ -34,10 +34,12 @@ namespace VSCToolset.Tests {
       Directory.Delete(linked, true);
     }
 
-    // Opens vsc7 as the window does; under Mono a list view selects and sorts only once it has a handle.
+    // Opens vsc7 as the window does, with the handles that a shown window has: under Mono a list view
+    // selects and sorts only once it has one, and Invoke needs the window's.
     static FileSystemView Open() {
       FileSystemView view = new FileSystemView("7", "VSC7: X");
-      IntPtr handle = Field<ListView>(view, "listView1").Handle;
+      IntPtr handle = view.Handle;
+      handle = Field<ListView>(view, "listView1").Handle;
       return view;
     }
 
@@ -151,10 +153,40 @@ namespace VSCToolset.Tests {
 
     // Fills the selection as Copy on the menu does, after the modal folder browser, and runs the worker's code.
     static void Copy(FileSystemView view, string savePath, params string[] names) {
+      Select(view, savePath, names);
+      typeof(FileSystemView).GetMethod("Copy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { null, new System.ComponentModel.DoWorkEventArgs(null) });
+    }
+
+    static void Select(FileSystemView view, string savePath, string[] names) {
       typeof(FileSystemView).GetField("savePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, savePath);
       foreach (string name in names)
         Field<System.Collections.Generic.List<string>>(view, "selectedFiles").Add(GlobalVariables.LinkedVSCLocation + "\\vsc7\\" + name);
-      typeof(FileSystemView).GetMethod("Copy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { null, new System.ComponentModel.DoWorkEventArgs(null) });
+    }
+
+    // Starts the worker as Copy on the menu does, with the shown progress box's label and cross-thread
+    // use of a control checked, and returns the text of the message box that ends the copy, closing it.
+    static string CopyOnWorker(FileSystemView view, string savePath, params string[] names) {
+      Select(view, savePath, names);
+      IntPtr handle = Field<Label>(view, "label1").Handle;
+      string shown = null;
+      Timer timer = new Timer { Interval = 20 };
+      timer.Tick += (sender, e) => {
+        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != view);
+        if (box == null) return;
+        shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+        box.Close();
+      };
+      Control.CheckForIllegalCrossThreadCalls = true;
+      try {
+        timer.Start();
+        Field<System.ComponentModel.BackgroundWorker>(view, "bw").RunWorkerAsync();
+        for (DateTime end = DateTime.Now.AddSeconds(20); shown == null && DateTime.Now < end; )
+          Application.DoEvents();
+      } finally {
+        Control.CheckForIllegalCrossThreadCalls = false;
+        timer.Dispose();
+      }
+      return shown;
     }
 
     string UseStubs() {
@@ -173,6 +205,26 @@ namespace VSCToolset.Tests {
         DateTime today = DateTime.Today;
         Assert.Equal(2, File.ReadAllLines(Path.Combine(linked, "VSCToolset_Output", "RobocopyLogs", today.Month + "-" + today.Day + "-" + today.Year, "VSC7", "robocopyLog.txt")).Length);
         Assert.True(Field<ProgressBar>(view, "progressBar").Value > 0);
+      }
+    }
+
+    [Fact]
+    public void CopyOnTheWorkerCompletesWithoutCrossThreadUseOfTheLabel() {
+      string target = UseStubs();
+      using (FileSystemView view = Open()) {
+        // A cancelled copy before this one left "Cancelling, please wait..." in the label.
+        Raise(Field<Button>(view, "cancelButton"), "OnClick", EventArgs.Empty);
+        Assert.StartsWith("Copy Complete!", CopyOnWorker(view, target, "b.txt"));
+        Assert.True(File.Exists(Path.Combine(target, "b.txt")));
+      }
+    }
+
+    [Fact]
+    public void CopyThatThrowsIsReportedAsFailed() {
+      string target = UseStubs();
+      Environment.CurrentDirectory = linked;
+      using (FileSystemView view = Open()) {
+        Assert.StartsWith("Copy Failed!", CopyOnWorker(view, target, "b.txt"));
       }
     }
 
