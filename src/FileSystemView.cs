@@ -66,7 +66,7 @@ namespace VSCToolset {
 
         //Assign our context menu the copy and view options and also then make our context menu acive.
         cs.Items.AddRange(new ToolStripItem[] { mnuCopy, mnuView});
-        ((ToolStripMenuItem)cs.Items[1]).DropDownItems.AddRange(new ToolStripItem[] { mnuDetails, mnuList, mnuSmall,
+        mnuView.DropDownItems.AddRange(new ToolStripItem[] { mnuDetails, mnuList, mnuSmall,
                                                                                    mnuLarge, mnuTile});
         this.listView1.ContextMenuStrip = cs;
         
