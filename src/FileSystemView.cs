@@ -336,8 +336,6 @@ namespace VSCToolset {
         cancel = false;
         label1.Invoke((MethodInvoker)delegate { label1.Text = "Copying Files, Please Wait..."; });
         long curCount = 0; //This hold the current value that will be checked against the total to update our progress bar.
-        long reportProgress = 0; //This determines the percent complete the progress bar is at.
-        string current = System.Environment.CurrentDirectory;
         double percent = 0.1;
         // This total must be counted the same way as numFilesToCopy below, including the 1 used
         // for an unreadable folder. Otherwise curCount never lines up with the thresholds.
@@ -358,7 +356,6 @@ namespace VSCToolset {
         foreach (string s in selectedFiles) {
             string filename = "";
             string directoryPath = "";
-            string myCommand = "";
             string batFile = "";
             int numFilesToCopy = 0;
             if (System.IO.Directory.Exists(s)) {
@@ -390,7 +387,6 @@ namespace VSCToolset {
                 batFile = "CopyFile.cmd";
                 numFilesToCopy = 1;
             }
-            myCommand = directoryPath;
             StreamReader input = new StreamReader(System.Environment.CurrentDirectory + "\\batch\\" + batFile);
             while (!input.EndOfStream){
                 string line = input.ReadLine();
@@ -404,7 +400,7 @@ namespace VSCToolset {
                 process.StartInfo.FileName = System.Environment.CurrentDirectory + "\\batch\\" + batFile;
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardOutput = true;
-                process.StartInfo.Arguments = myCommand;
+                process.StartInfo.Arguments = directoryPath;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
                 Application.DoEvents();
@@ -417,8 +413,7 @@ namespace VSCToolset {
                 // are 5, 10, 15 and so on. Only one step is reported per item, even when a large
                 // folder passes several thresholds at once.
                 if (curCount >= (count * percent)) {
-                    reportProgress = (long)(percent * 100);
-                    bw.ReportProgress((int)reportProgress);
+                    bw.ReportProgress((int)(percent * 100));
                     percent += 0.1;
                 }
                 // This returns once the last selected path has been handled, so the loop ends
