@@ -355,7 +355,7 @@ namespace VSCToolset {
 
         foreach (string s in selectedFiles) {
             string filename = "";
-            string directoryPath = "";
+            string arguments = "";
             string batFile = "";
             int numFilesToCopy = 0;
             if (System.IO.Directory.Exists(s)) {
@@ -365,7 +365,7 @@ namespace VSCToolset {
                 // The folder script takes three quoted arguments in this order: source folder,
                 // target folder (the save path plus the folder's own name), and log file. The
                 // script reads them by position, so the order must not change.
-                directoryPath = "\""+s + "\" \"" + savePath + "\\" + filename + "\" \"" + GlobalVariables.SaveLocation + "\\VSCToolset_Output\\RobocopyLogs\\" + DateTime.Today.Month.ToString().Trim() + "-" + DateTime.Today.Day.ToString().Trim() + "-" + DateTime.Today.Year.ToString().Trim() + "\\VSC" + vsc + "\\robocopyLog.txt\"";
+                arguments = "\""+s + "\" \"" + savePath + "\\" + filename + "\" \"" + GlobalVariables.SaveLocation + "\\VSCToolset_Output\\RobocopyLogs\\" + DateTime.Today.Month.ToString().Trim() + "-" + DateTime.Today.Day.ToString().Trim() + "-" + DateTime.Today.Year.ToString().Trim() + "\\VSC" + vsc + "\\robocopyLog.txt\"";
                 batFile = "CopyFolder.cmd";
 
                 // Count the files in this directory.
@@ -383,7 +383,7 @@ namespace VSCToolset {
                 // currently shown), the target folder, the bare file name, and the log file. This
                 // differs from the folder script, so keep each argument list matched to its
                 // script.
-                directoryPath = "\"" + GlobalVariables.LinkedVSCLocation + "\\vsc" + vsc + path + "\" \"" + savePath + "\" \"" + filename + "\" \"" + GlobalVariables.SaveLocation + "\\VSCToolset_Output\\RobocopyLogs\\" + DateTime.Today.Month.ToString().Trim() + "-" + DateTime.Today.Day.ToString().Trim() + "-" + DateTime.Today.Year.ToString().Trim() + "\\VSC" + vsc + "\\robocopyLog.txt\"";
+                arguments = "\"" + GlobalVariables.LinkedVSCLocation + "\\vsc" + vsc + path + "\" \"" + savePath + "\" \"" + filename + "\" \"" + GlobalVariables.SaveLocation + "\\VSCToolset_Output\\RobocopyLogs\\" + DateTime.Today.Month.ToString().Trim() + "-" + DateTime.Today.Day.ToString().Trim() + "-" + DateTime.Today.Year.ToString().Trim() + "\\VSC" + vsc + "\\robocopyLog.txt\"";
                 batFile = "CopyFile.cmd";
                 numFilesToCopy = 1;
             }
@@ -400,7 +400,7 @@ namespace VSCToolset {
                 process.StartInfo.FileName = System.Environment.CurrentDirectory + "\\batch\\" + batFile;
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardOutput = true;
-                process.StartInfo.Arguments = directoryPath;
+                process.StartInfo.Arguments = arguments;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
                 Application.DoEvents();
