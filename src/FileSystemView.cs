@@ -212,8 +212,8 @@ namespace VSCToolset {
                 listView1.Items.Add(viewItem);
                 viewItem.ImageIndex = 0;
         }
-        foreach(FileInfo sd in di.GetFiles()){
-            ListViewItem viewItem = new ListViewItem(sd.Name, 1);
+        foreach(FileInfo file in di.GetFiles()){
+            ListViewItem viewItem = new ListViewItem(file.Name, 1);
             // Files get six extra cells. Only indexes 0 to 5 are filled and displayed.
             ListViewItem.ListViewSubItem[] subItems = new ListViewItem.ListViewSubItem[]
                 { new ListViewItem.ListViewSubItem(viewItem, ""), new ListViewItem.ListViewSubItem(viewItem, ""),
@@ -221,12 +221,12 @@ namespace VSCToolset {
                 new ListViewItem.ListViewSubItem(viewItem, ""), new ListViewItem.ListViewSubItem(viewItem, "")};
             viewItem.SubItems.AddRange(subItems);
                 
-            viewItem.SubItems[0].Text = sd.Name;
+            viewItem.SubItems[0].Text = file.Name;
             viewItem.SubItems[1].Text = "File";
-            viewItem.SubItems[2].Text = sd.Length.ToString();
-            viewItem.SubItems[3].Text = sd.CreationTime.ToString();
-            viewItem.SubItems[4].Text = sd.LastWriteTime.ToString();
-            viewItem.SubItems[5].Text = sd.LastAccessTime.ToString();
+            viewItem.SubItems[2].Text = file.Length.ToString();
+            viewItem.SubItems[3].Text = file.CreationTime.ToString();
+            viewItem.SubItems[4].Text = file.LastWriteTime.ToString();
+            viewItem.SubItems[5].Text = file.LastAccessTime.ToString();
 
 
             listView1.Items.Add(viewItem);
@@ -498,20 +498,20 @@ namespace VSCToolset {
                 listView1.Items.Add(item);
                 item.ImageIndex = 0;
             }
-                foreach (FileInfo sd in dir.GetFiles()) {
-                    item = new ListViewItem(sd.Name, 1);
+                foreach (FileInfo file in dir.GetFiles()) {
+                    item = new ListViewItem(file.Name, 1);
                     ListViewItem.ListViewSubItem[] subItems = new ListViewItem.ListViewSubItem[]
                         { new ListViewItem.ListViewSubItem(item, ""), new ListViewItem.ListViewSubItem(item, ""),
                         new ListViewItem.ListViewSubItem(item, ""), new ListViewItem.ListViewSubItem(item, ""),
                         new ListViewItem.ListViewSubItem(item, ""), new ListViewItem.ListViewSubItem(item, "")};
                     item.SubItems.AddRange(subItems);
                 
-                        item.SubItems[0].Text = sd.Name;
+                        item.SubItems[0].Text = file.Name;
                         item.SubItems[1].Text = "File";
-                        item.SubItems[2].Text = sd.Length.ToString();
-                        item.SubItems[3].Text = sd.CreationTime.ToString();
-                        item.SubItems[4].Text = sd.LastWriteTime.ToString();
-                        item.SubItems[5].Text = sd.LastAccessTime.ToString();
+                        item.SubItems[2].Text = file.Length.ToString();
+                        item.SubItems[3].Text = file.CreationTime.ToString();
+                        item.SubItems[4].Text = file.LastWriteTime.ToString();
+                        item.SubItems[5].Text = file.LastAccessTime.ToString();
 
 
                     listView1.Items.Add(item);
@@ -583,20 +583,20 @@ namespace VSCToolset {
                 listView1.Items.Add(item);
                 item.ImageIndex = 0;
             }
-            foreach (FileInfo sd in dir.GetFiles()) {
-                item = new ListViewItem(sd.Name, 1);
+            foreach (FileInfo file in dir.GetFiles()) {
+                item = new ListViewItem(file.Name, 1);
                 ListViewItem.ListViewSubItem[] subItems = new ListViewItem.ListViewSubItem[]
                     { new ListViewItem.ListViewSubItem(item, ""), new ListViewItem.ListViewSubItem(item, ""),
                     new ListViewItem.ListViewSubItem(item, ""), new ListViewItem.ListViewSubItem(item, ""),
                     new ListViewItem.ListViewSubItem(item, ""), new ListViewItem.ListViewSubItem(item, "")};
                 item.SubItems.AddRange(subItems);
                 
-                    item.SubItems[0].Text = sd.Name;
+                    item.SubItems[0].Text = file.Name;
                     item.SubItems[1].Text = "File";
-                    item.SubItems[2].Text = sd.Length.ToString();
-                    item.SubItems[3].Text = sd.CreationTime.ToString();
-                    item.SubItems[4].Text = sd.LastWriteTime.ToString();
-                    item.SubItems[5].Text = sd.LastAccessTime.ToString();
+                    item.SubItems[2].Text = file.Length.ToString();
+                    item.SubItems[3].Text = file.CreationTime.ToString();
+                    item.SubItems[4].Text = file.LastWriteTime.ToString();
+                    item.SubItems[5].Text = file.LastAccessTime.ToString();
 
 
                 listView1.Items.Add(item);
