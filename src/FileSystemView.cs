@@ -263,7 +263,7 @@ namespace VSCToolset {
             } catch (System.UnauthorizedAccessException) {
                 ++totalFiles;
 
-            } catch (Exception doh) {
+            } catch (Exception) {
               
             }
         }
